@@ -136,6 +136,8 @@ namespace GarvoMex
 
       foreach( System.Xml.XmlNode locaNode in node.ChildNodes )
       {
+        // Comments and other non-element nodes are no groups.
+        if ( locaNode.NodeType != System.Xml.XmlNodeType.Element ) continue;
         // The characterset child is kept as given and is not treated as a group, so it never
         // becomes a set of keys.
         if ( 0 == locaNode.Name.CompareTo("characterset") )

@@ -19,8 +19,9 @@ namespace GarvoMex
 
       foreach (XmlNode node in xmlNode)
       {
-        // Every child node becomes an entry named after its node. Two children with the same name
-        // make Add throw.
+        // Every child element becomes an entry named after it; comments and other nodes are
+        // skipped. Two children with the same name make Add throw.
+        if (node.NodeType != XmlNodeType.Element) continue;
         entries.Add(node.Name, node.InnerText);
       }
     }

@@ -8,7 +8,7 @@ namespace GarvoMex.Tests
   public class LocaManagerTests
   {
     private const string German =
-      "<language id=\"de-DE\"><menu><start>Start</start><quit>Ende</quit></menu>" +
+      "<language id=\"de-DE\"><!-- c --><menu><!-- c --><start>Start</start><quit>Ende</quit></menu>" +
       "<hud><score>Punkte</score></hud></language>";
 
     private static ILocaManager LoadText(string xml)
@@ -93,7 +93,7 @@ namespace GarvoMex.Tests
     [Fact]
     public void SavedTablesLoadBackWithRebuiltCharacterSet()
     {
-      ILocaManager loca = LoadText("<language id=\"de-DE\"><g><k>ab</k></g><characterset>stale</characterset></language>");
+      ILocaManager loca = LoadText("<language id=\"de-DE\"><g><!-- c --><k>ab</k></g><characterset>stale</characterset></language>");
       ILocaEdit edit = ILocaManager.GetEditor();
       edit.Set("g.l", "ca");
 
