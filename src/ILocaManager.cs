@@ -218,7 +218,7 @@ namespace GarvoMex
     public override string GetUsedCharacterSet() 
     { 
       // An empty set is treated like a missing one and is built from the texts, then cached until
-      // the next load or save.
+      // the next load, save or new table.
       if ( null == usedCharacters || 0 == usedCharacters.Length )
       {
         usedCharacters = CollectUniqueCharacters();
@@ -331,10 +331,9 @@ namespace GarvoMex
 
     public void InitNewLocaTable(string locale)
     {
-      // The cached character set is not cleared, so GetUsedCharacterSet can return the characters
-      // of the previous table until the next save.
       currentLocale = locale;
       locaGroup.Clear();
+      usedCharacters = null;
     }
 
     public IList<string> GetLocaGroupNames()

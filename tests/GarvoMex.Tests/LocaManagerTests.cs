@@ -83,11 +83,14 @@ namespace GarvoMex.Tests
     [Fact]
     public void InitNewLocaTableStartsEmpty()
     {
-      ILocaManager loca = LoadText(German);
-      ILocaManager.GetEditor().InitNewLocaTable("fr-FR");
+      ILocaManager loca = LoadText(German.Replace("</language>", "<characterset>old</characterset></language>"));
+      ILocaEdit edit = ILocaManager.GetEditor();
+      edit.InitNewLocaTable("fr-FR");
       Assert.Equal("fr-FR", loca.CurrentLocale);
       Assert.Equal(0, loca.NumEntries);
       Assert.Empty(loca.GetKeys());
+      edit.Set("menu.ok", "Oui");
+      Assert.Equal("Oiu", loca.GetUsedCharacterSet());
     }
 
     [Fact]
