@@ -373,13 +373,12 @@ namespace GarvoMex
         kv.Value.CollectUniqueCharacters(sb);
       }
       string unsorted = sb.ToString();
-      char[] unsortedChars = unsorted.ToCharArray();
+      List<Rune> unsortedChars = new List<Rune>(unsorted.EnumerateRunes());
 
-      // Sorting by char value gives an ordinal order. Surrogate pairs may come apart, because each
-      // half is handled as its own char.
-      Array.Sort(unsortedChars);
+      // Sorting by code point gives an ordinal order that keeps surrogate pairs together.
+      unsortedChars.Sort();
 
-      return new string(unsortedChars);
+      return string.Concat(unsortedChars);
     }
 
     private Dictionary<string, LocaGroup> locaGroup = new Dictionary<string, LocaGroup>( );

@@ -95,14 +95,15 @@ namespace GarvoMex
     private void CollectUniqueCharacters(StringBuilder sb, string text)
     {
       // Each character is added only when it is not yet in the builder, so the result holds every
-      // character once. The scan is linear for each character.
-      foreach (char c in text)
+      // character once, a surrogate pair counting as one. The scan is linear for each character.
+      foreach (Rune rune in text.EnumerateRunes())
       {
+        string c = rune.ToString();
         // add if not already existing
         bool exists = true;
         for (int ze = 0; ze < sb.Length; ze++)
         {
-          if (sb[ze] == c)
+          if (sb[ze] == c[0] && (c.Length == 1 || sb[ze + 1] == c[1]))
           {
             // The flag is named the other way round: false means the character was already found
             // and is not added again.

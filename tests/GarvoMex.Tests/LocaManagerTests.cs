@@ -53,8 +53,8 @@ namespace GarvoMex.Tests
       Assert.Equal("zyx", loca.GetUsedCharacterSet());
 
       // A load without a characterset must not keep the previous one.
-      LoadText("<language id=\"x\"><g><k>cab</k><l>bä</l></g></language>");
-      Assert.Equal("abcä", loca.GetUsedCharacterSet());
+      LoadText("<language id=\"x\"><g><k>cab</k><l>bä</l><m>\U0001F601\U0001F600</m></g></language>");
+      Assert.Equal("abcä\U0001F600\U0001F601", loca.GetUsedCharacterSet());
     }
 
     [Fact]
