@@ -100,18 +100,16 @@ namespace GarvoMex
       {
         string c = rune.ToString();
         // add if not already existing
-        bool exists = true;
-        for (int ze = 0; ze < sb.Length; ze++)
+        bool isNew = true;
+        for (int i = 0; i < sb.Length; i++)
         {
-          if (sb[ze] == c[0] && (c.Length == 1 || sb[ze + 1] == c[1]))
+          if (sb[i] == c[0] && (c.Length == 1 || sb[i + 1] == c[1]))
           {
-            // The flag is named the other way round: false means the character was already found
-            // and is not added again.
-            exists = false;
+            isNew = false;
             break;
           }
         }
-        if (exists)
+        if (isNew)
         {
           sb.Append(c);
         }
