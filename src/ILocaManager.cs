@@ -183,12 +183,10 @@ namespace GarvoMex
 
       foreach (KeyValuePair<string, LocaGroup> kv in locaGroup)
       {
-        string key = kv.Key;
-        LocaGroup lg = kv.Value;
         // create group
-        System.Xml.XmlNode lgNode = xmlDoc.CreateElement(key);
+        System.Xml.XmlNode lgNode = xmlDoc.CreateElement(kv.Key);
 
-        lg.Save(xmlDoc, lgNode);
+        kv.Value.Save(xmlDoc, lgNode);
 
         locale.AppendChild(lgNode);
       }
@@ -372,8 +370,7 @@ namespace GarvoMex
       {
         kv.Value.CollectUniqueCharacters(sb);
       }
-      string unsorted = sb.ToString();
-      List<Rune> unsortedChars = new List<Rune>(unsorted.EnumerateRunes());
+      List<Rune> unsortedChars = new List<Rune>(sb.ToString().EnumerateRunes());
 
       // Sorting by code point gives an ordinal order that keeps surrogate pairs together.
       unsortedChars.Sort();
